@@ -1,0 +1,9 @@
+namespace PELBETOR.Common
+{
+    /// <summary>
+    /// Phân hệ (module) của chương trình mà trang in thuộc về.
+    /// </summary>
+    public class Module
+    {
+    }
+}
