@@ -1,12 +1,9 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using DevExpress.XtraPdfViewer;
 using PELBETOR.Entity;
-using PELBETOR.XForms.Common;
 using Xunit;
 using XtraRPT;
 using static Helpers;
@@ -92,16 +89,11 @@ public class EmrTests : IDisposable
         Printer("default");
         Xtra.SetNew();
         var hoso = new HOSO { MaBenhNhan = "BN01", MaVaoVien = "VV02", MaKhoa = "NOI" };
-        byte[] shown = null;
+        bool printed = true;
 
-        Assert.False(Answering(() => Xtra.PrintWithDefault("BenhAnNoiKhoa", "Bệnh án", "bs.emr", "BENHAN", Report("Mặc định"), Hoso: hoso), f =>
-        {
-            if (!(f is XFrmPdfViewer)) return;
-            var pdf = new MemoryStream();
-            All(f).OfType<PdfViewer>().Single().SaveDocument(pdf);
-            shown = pdf.ToArray();
-            f.Close();
-        }));
+        byte[] shown = Shown(() => printed = Xtra.PrintWithDefault("BenhAnNoiKhoa", "Bệnh án", "bs.emr", "BENHAN", Report("Mặc định"), Hoso: hoso));
+
+        Assert.False(printed);
         Assert.Contains("Bệnh án nội khoa", Helpers.Text(shown));
         Assert.Empty(Printed("default"));
 

@@ -72,6 +72,21 @@ static class Helpers
 
     public static void Answering(Action call, Action<Form> answer) => Answering(() => { call(); return 0; }, answer);
 
+    /// <summary>Runs the call and gives the PDF the viewer showed, null when none was shown.</summary>
+    public static byte[] Shown(Action call)
+    {
+        byte[] shown = null;
+        Answering(call, f =>
+        {
+            if (!(f is PELBETOR.XForms.Common.XFrmPdfViewer)) return;
+            var pdf = new System.IO.MemoryStream();
+            All(f).OfType<DevExpress.XtraPdfViewer.PdfViewer>().Single().SaveDocument(pdf);
+            shown = pdf.ToArray();
+            f.Close();
+        });
+        return shown;
+    }
+
     /// <summary>Clicks the button with that text, when the form has one.</summary>
     public static bool Click(Control root, string text)
     {

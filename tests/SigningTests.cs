@@ -3,10 +3,8 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using DevExpress.Pdf;
-using DevExpress.XtraPdfViewer;
 using DevExpress.XtraReports.UI;
 using PELBETOR.Adapter.CommonHis;
-using PELBETOR.XForms.Common;
 using Xunit;
 using XtraRPT;
 using static Helpers;
@@ -28,21 +26,6 @@ public class SigningTests
         XtraReport report = Report("Phiếu phẫu thuật");
         report.Bands[BandKind.ReportHeader].Controls.Add(new XRLabel { Name = "lblKy", Text = marker, LocationF = new PointF(x, 100) });
         return report;
-    }
-
-    /// <summary>Runs the call and gives the PDF the viewer showed, null when none was shown.</summary>
-    static byte[] Shown(Action call)
-    {
-        byte[] shown = null;
-        Answering(call, f =>
-        {
-            if (!(f is XFrmPdfViewer)) return;
-            var pdf = new MemoryStream();
-            All(f).OfType<PdfViewer>().Single().SaveDocument(pdf);
-            shown = pdf.ToArray();
-            f.Close();
-        });
-        return shown;
     }
 
     static PdfOrientedRectangle Find(byte[] pdf, string text)
