@@ -160,8 +160,8 @@ public class EmrFileProcessingService
             {
                 // When the server reports the record was already submitted, a marker response is
                 // returned instead of throwing, so ProcessEmrFile can still fetch the existing
-                // file.
-                if (fileResponse.Message.forceContains("Hồ sơ đã được trình ký"))
+                // file; the "submitted earlier, cancel first" message is left to the check below.
+                if (fileResponse.Message.forceContains("Hồ sơ đã được trình ký") && !fileResponse.Message.forceContains("Hồ sơ đã được trình ký trước đó"))
                 {
                     return new FileSignResponse { FilePath = "Hồ sơ đã được trình ký" };
                 }

@@ -43,12 +43,12 @@ public class EmrTests : IDisposable
     static string Text(string base64) => Encoding.UTF8.GetString(Convert.FromBase64String(base64));
 
     [Fact]
-    public void ProcessEmrFile_ReturnsTheStoredFile_ASecondSendGetsTheFirst_UntilCancelled()
+    public void ProcessEmrFile_ReturnsTheStoredFile_ASecondSendCancelsAndReplacesTheFirst()
     {
         var service = new EmrFileProcessingService(url);
 
         Assert.Equal("bản 1", Text(service.ProcessEmrFile(Request("bản 1"))));
-        Assert.Equal("bản 1", Text(service.ProcessEmrFile(Request("bản 2"))));
+        Assert.Equal("bản 2", Text(service.ProcessEmrFile(Request("bản 2"))));
 
         Assert.Contains("\"ErrorCode\":0", service.SendCancelFileSignCode(Request("")));
         Assert.Equal("bản 3", Text(service.ProcessEmrFile(Request("bản 3"))));
