@@ -67,7 +67,7 @@ public class DialogTests
 
         Answering(() => Xtra.PrintWithDefault("PhieuXetNghiem", "Phiếu xét nghiệm", "Admin", null, mau1, "Mẫu 1", mau2, "Mẫu 2"), f =>
         {
-            Click(f, "Yes");
+            Click(f, "OK");
             if (f is XRDesignForm designer && Click(f, "Mẫu 2") && Click(f, "Lưu"))
                 designer.Close();
         });

@@ -59,6 +59,21 @@ public class PrintTests
     }
 
     [Fact]
+    public void Print_NoSavedDesign_WarnsAndPrintsNothing()
+    {
+        SaveDesign("ChuaThietKe", null);
+        Printer("default");
+        Xtra.SetNew();
+        int warned = 0;
+
+        Assert.False(Answering(() => Xtra.Print("ChuaThietKe", null, "default", 1), f => warned += f.Text == "Cảnh báo" && Click(f, "OK") ? 1 : 0));
+        Assert.False(Answering(() => Xtra.Print("ChuaThietKe", null, "BA0001"), f => warned += f.Text == "Cảnh báo" && Click(f, "OK") ? 1 : 0));
+
+        Assert.Equal(2, warned);
+        Assert.Empty(Printed("default"));
+    }
+
+    [Fact]
     public void SetParaRpt_NumbersAndDatesKeepTheirType_OthersBecomeText()
     {
         var date = new DateTime(2026, 12, 1);

@@ -160,9 +160,9 @@ namespace XtraRPT
         #endregion
         #region Private Method.
         /// <summary>
-        /// Loads the stored design by name, fills its parameters from htPara and binds ds, then
-        /// renders it. SetNew must have been called first, since htPara is read without a null
-        /// check.
+        /// Loads the stored design by name (null when none is stored), fills its parameters from
+        /// htPara and binds ds, then renders it. SetNew must have been called first, since htPara
+        /// is read without a null check.
         /// </summary>
         private static XtraReport CreateXtrRpt(string pReports, object pModule)
         {
@@ -171,7 +171,7 @@ namespace XtraRPT
             {
                 objRpt = XtraDesignV2.GetReports(pReports);
                 if (objRpt.IsNull())
-                    objRpt = new XtraReport();
+                    return null;
 
                 for (int i = 0; i < objRpt.Parameters.Count; i++)
                 {
@@ -217,7 +217,7 @@ namespace XtraRPT
             {
                 objRpt = XtraDesignV2.GetReports(pReports);
                 if (objRpt.IsNull())
-                    objRpt = new XtraReport();
+                    return null;
 
                 // Unlike the overload above, there is no per-parameter catch, so one failing
                 // parameter aborts the whole report.

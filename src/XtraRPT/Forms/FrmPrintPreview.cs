@@ -32,10 +32,12 @@ namespace XtraRPT.Forms
             Height = 800;
             Controls.Add(documentViewer);
             Controls.Add(pnlLenh);
-            AddButton("In", () => Xtra.Print((XtraReport)documentViewer.DocumentSource));
+            AddButton("In", () => { if (documentViewer.DocumentSource != null) Xtra.Print((XtraReport)documentViewer.DocumentSource); });
             if (pTaiKhoan.ToLower() == "admin")
                 AddButton("Thiết kế", Design);
-            ShowReport(objRpt);
+            // With no saved design the preview opens empty; admin can design it from here.
+            if (objRpt != null)
+                ShowReport(objRpt);
         }
 
         protected void AddButton(string text, Action action)
@@ -75,6 +77,8 @@ namespace XtraRPT.Forms
         {
             XtraDesign.Design(pReports, pDienGiai, Defaults);
             XtraReport objRpt = XtraDesignV2.GetReports(pReports);
+            if (objRpt != null)
+                // With no saved design the preview opens empty; admin can design it from here.
             if (objRpt != null)
                 ShowReport(objRpt);
         }
