@@ -412,6 +412,7 @@ namespace XtraRPT
             {
                 Forms.FrmPrintDia ctrlPrintDia = new Forms.FrmPrintDia();
                 ctrlPrintDia.ShowDialog();
+                ctrlPrintDia.Dispose();
                 // bDongY is true only when the user confirmed the dialog; cancelling prints
                 // nothing.
                 if (ctrlPrintDia.bDongY)
@@ -433,6 +434,7 @@ namespace XtraRPT
             {
                 Forms.FrmPrintDia ctrlPrintDia = new Forms.FrmPrintDia();
                 ctrlPrintDia.ShowDialog();
+                ctrlPrintDia.Dispose();
                 if (ctrlPrintDia.bDongY)
                 {
                     Print(objXtraReportDefault, ctrlPrintDia.sPrinter, ctrlPrintDia.iTrangIn);
@@ -536,6 +538,7 @@ namespace XtraRPT
                 // what the user did.
                 ctrlFrmPreview.ShowDialog(ctrlFrm);
                 ctrlFrmPreview.Activate();
+                ctrlFrmPreview.Dispose();
                 return ctrlFrmPreview.IsPrintConfirmed;
             }
             catch (Exception ex)
@@ -949,6 +952,7 @@ namespace XtraRPT
                     height = 0;
                 }
             }
+            System.IO.File.Delete(tmpInFile);
             // With no code passed in, the employee code of the logged-in account is looked up; an
             // account with no match leaves manv as the result of GetString.
             if (manv == "")
@@ -1006,6 +1010,7 @@ namespace XtraRPT
                     ctrlPrintDia.ShowDialog(parentControl);
                 else
                     ctrlPrintDia.ShowDialog();
+                ctrlPrintDia.Dispose();
                 if (ctrlPrintDia.bDongY)
                 {
                     return PrintWithDefault(pReports, pDienGiai, pTaiKhoan, pModule, objXtraReportDefault, ctrlPrintDia.iTrangIn, ctrlPrintDia.sPrinter, parentControl);
