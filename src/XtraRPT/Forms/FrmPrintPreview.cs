@@ -78,8 +78,6 @@ namespace XtraRPT.Forms
             XtraDesign.Design(pReports, pDienGiai, Defaults);
             XtraReport objRpt = XtraDesignV2.GetReports(pReports);
             if (objRpt != null)
-                // With no saved design the preview opens empty; admin can design it from here.
-            if (objRpt != null)
                 ShowReport(objRpt);
         }
     }
