@@ -364,15 +364,15 @@ namespace XtraRPT
                     ReportPrintTool tool = new ReportPrintTool(objRpt);
                     tool.PrintingSystem.ShowPrintStatusDialog = false;
                     tool.PrintingSystem.ShowMarginsWarning = false;
-                    bool bResul = false;
+                    bool bResult = false;
                     // Each copy is a separate print job; zero or negative iNCopies prints nothing
                     // and returns false.
                     for (int i = 0; i < iNCopies; i++)
                     {
                         tool.Print(pPrinterName);
-                        bResul = true;
+                        bResult = true;
                     }
-                    return bResul;
+                    return bResult;
                 }
                 else XMsgBox.Warn("Chưa thiết kế trang in.", parentControl);
                 return false;
@@ -390,15 +390,15 @@ namespace XtraRPT
                 ReportPrintTool tool = new ReportPrintTool(objXtraReportDefault);
                 tool.PrintingSystem.ShowPrintStatusDialog = false;
                 tool.PrintingSystem.ShowMarginsWarning = false;
-                bool bResul = false;
+                bool bResult = false;
                 // Each copy is a separate print job; zero or negative iNCopies prints nothing and
                 // returns false.
                 for (int i = 0; i < iNCopies; i++)
                 {
                     tool.Print(pPrinterName);
-                    bResul = true;
+                    bResult = true;
                 }
-                return bResul;
+                return bResult;
             }
             catch (Exception ex)
             {
@@ -972,12 +972,12 @@ namespace XtraRPT
                     rptIn.ExportToPdf(pdfStream);
                     data = pdfStream.ToArray();
                     string inBase64 = Convert.ToBase64String(data);
-                    string isKs = call.KySo(manv, inBase64, x, y, width, height);
+                    string signedBase64 = call.KySo(manv, inBase64, x, y, width, height);
                     try
                     {
                         // The returned text is treated as Base64 PDF; a reply that is not valid
                         // Base64 throws here and is reported as an invalid signing account.
-                        var ObjFormPdf = new PELBETOR.XForms.Common.XFrmPdfViewer(Convert.FromBase64String(isKs));
+                        var ObjFormPdf = new PELBETOR.XForms.Common.XFrmPdfViewer(Convert.FromBase64String(signedBase64));
                         ObjFormPdf.SetInvokeAction(() =>
                         {
                             XWait.nowait();
@@ -1067,16 +1067,16 @@ namespace XtraRPT
                     par.Description = de.Key?.ToString() ?? "";
                     par.Name = de.Key?.ToString() ?? "";
                     //Add đủ tham số, ko xét giá trị tham số
-                    bool isAdd = false;
+                    bool isExist = false;
                     for (int i = 0; i < objXtraReport.Parameters.Count; i++)
                     {
                         if (par.Name == objXtraReport.Parameters[i].Name)
                         {
-                            isAdd = true;
+                            isExist = true;
                             break;
                         }
                     }
-                    if (!isAdd)
+                    if (!isExist)
                     {
                         objXtraReport.Parameters.Add(par);
                     }
