@@ -124,7 +124,6 @@ namespace XtraRPT
 
             // The set is kept by reference, so the caller's later changes to it are seen by the
             // next report.
-            ds = new DataSet();
             ds = dsSource;
         }
         #endregion
@@ -235,7 +234,7 @@ namespace XtraRPT
                     }
                 }
                 //TH: Mã vạch == pMaVach
-                foreach (XRControl ctr in objRpt.Bands[DevExpress.XtraReports.UI.BandKind.Detail].Controls)
+                foreach (XRControl ctr in objRpt.Bands[BandKind.Detail].Controls)
                 {
                     if (ctr is XRBarCode && ctr.Name == "mavach")
                         ctr.Text = pMaVach;
@@ -294,8 +293,7 @@ namespace XtraRPT
         {
             try
             {
-                XtraReport objRpt = null;
-                objRpt = CreateXtrRpt(pReports, pModule);
+                XtraReport objRpt = CreateXtrRpt(pReports, pModule);
                 if (objRpt != null)
                 {
                     ReportPrintTool tool = new ReportPrintTool(objRpt);
@@ -318,8 +316,7 @@ namespace XtraRPT
         {
             try
             {
-                XtraReport objRpt = null;
-                objRpt = CreateXtrRpt(pReports, pModule, pMaVach);
+                XtraReport objRpt = CreateXtrRpt(pReports, pModule, pMaVach);
                 if (objRpt != null)
                 {
                     ReportPrintTool tool = new ReportPrintTool(objRpt);
@@ -869,7 +866,7 @@ namespace XtraRPT
             // the same temp file.
             string tmpInFile = Path.Combine(Path.GetTempPath(),
                 $"debug_sign_{DateTime.Now:yyyyMMdd_HHmmss}.pdf");
-            System.IO.File.WriteAllBytes(tmpInFile, data);
+            File.WriteAllBytes(tmpInFile, data);
 
             // The position fields are static and shared by every call, so they are reset first;
             // when no marker is found they stay 0 and signing is skipped because isSign is false.
@@ -952,7 +949,7 @@ namespace XtraRPT
                     height = 0;
                 }
             }
-            System.IO.File.Delete(tmpInFile);
+            File.Delete(tmpInFile);
             // With no code passed in, the employee code of the logged-in account is looked up; an
             // account with no match leaves manv as the result of GetString.
             if (manv == "")
@@ -977,7 +974,7 @@ namespace XtraRPT
                     {
                         // The returned text is treated as Base64 PDF; a reply that is not valid
                         // Base64 throws here and is reported as an invalid signing account.
-                        var ObjFormPdf = new PELBETOR.XForms.Common.XFrmPdfViewer(Convert.FromBase64String(signedBase64));
+                        var ObjFormPdf = new XFrmPdfViewer(Convert.FromBase64String(signedBase64));
                         ObjFormPdf.SetInvokeAction(() =>
                         {
                             XWait.nowait();
@@ -1098,7 +1095,7 @@ namespace XtraRPT
    Action<bool> setPrintConfirmed
 )
         {
-            if ((documentViewer?.PrintingSystem) != null)
+            if (documentViewer?.PrintingSystem != null)
             {
                 documentViewer.PrintingSystem.EndPrint += (s, e) =>
                     setPrintConfirmed(true);
