@@ -37,7 +37,7 @@ namespace DevExpress.XtraPrinting.Preview
             for (int i = 0; i < pages.Count; i++)
             {
                 float left = 10 + AutoScrollPosition.X, top = 10 + i * 852 + AutoScrollPosition.Y;
-                e.Graphics.FillRectangle(Brushes.White, left, top, 595, 842);
+                e.Graphics.FillRectangle(Brushes.White, left, top, XtraReport.PageWidth, XtraReport.PageHeight);
                 foreach (TextItem item in pages[i])
                     e.Graphics.DrawString(item.Text, Font, Brushes.Black, left + item.X, top + item.Y);
             }

@@ -107,7 +107,8 @@ namespace DevExpress.XtraReports.UI
 
     public class XtraReport
     {
-        const float PageWidth = 595, PageHeight = 842, Margin = 30, FontSize = 10;
+        internal const float PageWidth = 595, PageHeight = 842;
+        const float Margin = 30, FontSize = 10;
         internal const string FontFile = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
 
         public XtraReport()
