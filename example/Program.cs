@@ -1,4 +1,4 @@
-// A host screen of the hospital program, calling XtraRPT: one button a job.
+// A host screen of the hospital program, calling XtraRPT: one button for each way of printing.
 using System;
 using System.Data;
 using System.Drawing;
@@ -28,7 +28,7 @@ static class Program
         return report;
     }
 
-    /// <summary>Parameters and data for the next report (job 1).</summary>
+    /// <summary>Parameters and data for the next report.</summary>
     static void Prepare()
     {
         Xtra.SetNew();
@@ -52,21 +52,21 @@ static class Program
         form.Controls.Add(panel);
         panel.Controls.Add(new Label { Text = "Tài khoản (admin: thiết kế):", AutoSize = true });
         panel.Controls.Add(txtTaiKhoan);
-        void Job(string text, Action action)
+        void AddButton(string text, Action action)
         {
             var button = new Button { Text = text, Width = 380 };
             button.Click += (s, e) => { LoginHis.taikhoanlv = txtTaiKhoan.Text; Prepare(); action(); };
             panel.Controls.Add(button);
         }
-        Job("In (mã vạch)", () => Xtra.Print(Name, null, "BN000123", form));
-        Job("In có hộp chọn máy in", () => Xtra.PrintDia(Name, null));
-        Job("Xem trước", () => Xtra.PrintPreviewWithDefault(Name, DienGiai, null, txtTaiKhoan.Text, form, Default()));
-        Job("In với trang in mặc định / thiết kế", () => Xtra.PrintWithDefault(Name, DienGiai, txtTaiKhoan.Text, null, Default(), form));
-        Job("Chọn máy in, trang in mặc định", () => Xtra.PrintDiaWithDefault(Name, DienGiai, txtTaiKhoan.Text, null, Default(), form));
-        Job("Xuất PDF (TT000123.pdf)", () => Xtra.PrintWithDefaultToPdf(Name, DienGiai, txtTaiKhoan.Text, null, Default(), "TT000123", form));
-        Job("Ký số (cks.url)", () => Xtra.PrintWithDefault(Name, DienGiai, txtTaiKhoan.Text, null, Default(), 1, ""));
-        Job("Mã nhân viên của tài khoản", () => MessageBox.Show(form, "Mã nhân viên: " + Xtra.GetManvByTaikhoanlv(txtTaiKhoan.Text)));
-        Job("Ký hồ sơ bệnh án điện tử (emr.url)", () => Xtra.PrintWithDefault(Name, DienGiai, txtTaiKhoan.Text, "TOATHUOC", Default(), form,
+        AddButton("In (mã vạch)", () => Xtra.Print(Name, null, "BN000123", form));
+        AddButton("In có hộp chọn máy in", () => Xtra.PrintDia(Name, null));
+        AddButton("Xem trước", () => Xtra.PrintPreviewWithDefault(Name, DienGiai, null, txtTaiKhoan.Text, form, Default()));
+        AddButton("In với trang in mặc định / thiết kế", () => Xtra.PrintWithDefault(Name, DienGiai, txtTaiKhoan.Text, null, Default(), form));
+        AddButton("Chọn máy in, trang in mặc định", () => Xtra.PrintDiaWithDefault(Name, DienGiai, txtTaiKhoan.Text, null, Default(), form));
+        AddButton("Xuất PDF (TT000123.pdf)", () => Xtra.PrintWithDefaultToPdf(Name, DienGiai, txtTaiKhoan.Text, null, Default(), "TT000123", form));
+        AddButton("Ký số (cks.url)", () => Xtra.PrintWithDefault(Name, DienGiai, txtTaiKhoan.Text, null, Default(), 1, ""));
+        AddButton("Mã nhân viên của tài khoản", () => MessageBox.Show(form, "Mã nhân viên: " + Xtra.GetManvByTaikhoanlv(txtTaiKhoan.Text)));
+        AddButton("Ký hồ sơ bệnh án điện tử (emr.url)", () => Xtra.PrintWithDefault(Name, DienGiai, txtTaiKhoan.Text, "TOATHUOC", Default(), form,
             new HOSO { MaBenhNhan = "BN000123", MaVaoVien = "VV000456", MaKhoa = "NOI" }));
         Application.Run(form);
     }
