@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Drawing;
+using System.Windows.Forms;
 using DevExpress.XtraReports.Parameters;
 using DevExpress.XtraReports.UI;
 using Xunit;
@@ -65,9 +66,10 @@ public class PrintTests
         Printer("default");
         Xtra.SetNew();
         int warned = 0;
+        Action<Form> closeWarning = f => warned += f.Text == "Cảnh báo" && Click(f, "OK") ? 1 : 0;
 
-        Assert.False(Answering(() => Xtra.Print("ChuaThietKe", null, "default", 1), f => warned += f.Text == "Cảnh báo" && Click(f, "OK") ? 1 : 0));
-        Assert.False(Answering(() => Xtra.Print("ChuaThietKe", null, "BA0001"), f => warned += f.Text == "Cảnh báo" && Click(f, "OK") ? 1 : 0));
+        Assert.False(Answering(() => Xtra.Print("ChuaThietKe", null, "default", 1), closeWarning));
+        Assert.False(Answering(() => Xtra.Print("ChuaThietKe", null, "BA0001"), closeWarning));
 
         Assert.Equal(2, warned);
         Assert.Empty(Printed("default"));
